@@ -136,10 +136,8 @@ public class TcpWrapper : IClientWrapper
         {
             return SendResult.MissingData;
         }
-        
-        // A null _client passes this check and the write is skipped by the null-conditional, so
-        // Send returns Ok even when nothing was sent.
-        if(_client != null && !_client.Connected)
+
+        if(_client == null || !_client.Connected)
         {
             return SendResult.NotConnected;
         }

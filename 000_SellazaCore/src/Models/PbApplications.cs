@@ -1,0 +1,9 @@
+namespace Sellaza.Core.Models;
+
+public enum PbApplications
+{
+    None,
+    InstallPB,
+    InstallWD,
+    InstallPBMenu
+}

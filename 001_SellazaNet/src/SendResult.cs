@@ -1,0 +1,11 @@
+namespace Sellaza.Net;
+
+public enum SendResult
+{
+    Ok,
+    MissingTarget,
+    InvalidTarget,
+    MissingData,
+    NotConnected,
+    SocketException
+}

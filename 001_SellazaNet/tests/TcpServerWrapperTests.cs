@@ -1,0 +1,77 @@
+using System;
+using System.Collections.Concurrent;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Sellaza.Net.ClientWrapper;
+
+namespace Sellaza.Net.Tests;
+
+public class TcpServerWrapperTests
+{
+    [Fact]
+    public async Task ServesTwoClients_SendingToOneOrToAll_AndPublishesTheOneThatDrops()
+    {
+        var server = new TcpServerWrapper(Loopback.StartListener(), 1024);
+        var events = new ConcurrentQueue<NetEvent>();
+        var published = new ConcurrentQueue<TcpWrapper>();
+        using var cts = new CancellationTokenSource();
+        server.ClientObservable.Subscribe(published.Enqueue);
+        server.Handle(cts.Token).Subscribe(events.Enqueue);
+
+        var first = Loopback.Connect(server.LocalEndPoint);
+        var second = Loopback.Connect(server.LocalEndPoint);
+        var firstEndPoint = (IPEndPoint)first.Client.LocalEndPoint!;
+        var secondEndPoint = (IPEndPoint)second.Client.LocalEndPoint!;
+        Loopback.WaitFor(() => events.OfType<StatusClientNetEvent>().Count() == 2);
+        Assert.Equal(new[] { firstEndPoint, secondEndPoint }.OrderBy(e => e.Port),
+            published.Select(c => c.RemoteEndPoint).OrderBy(e => e!.Port));
+
+        first.Write("from first");
+        second.Write("from second");
+        Loopback.WaitFor(() => events.OfType<DataClientNetEvent>().Count() == 2);
+        Assert.Equal(new[] { $"{firstEndPoint} from first", $"{secondEndPoint} from second" },
+            events.OfType<DataClientNetEvent>().Select(e => $"{e.RemoteEndPoint} {Encoding.UTF8.GetString(e.Data)}").Order());
+
+        Assert.Equal(SendResult.Ok, server.Send(Encoding.UTF8.GetBytes("one"), secondEndPoint));
+        Assert.Equal("one", second.Read());
+        Assert.True(first.HasNothingToRead());
+        Assert.Equal(SendResult.Ok, server.Send(Encoding.UTF8.GetBytes("all"), null!));
+        Assert.Equal("all", first.Read());
+        Assert.Equal("all", second.Read());
+
+        var unknown = new IPEndPoint(IPAddress.Loopback, 1);
+        Assert.Equal(SendResult.InvalidTarget, server.Send(new byte[1], unknown));
+        Assert.Equal(SendResult.InvalidTarget, await server.SendAsync(new byte[1], unknown, CancellationToken.None));
+        Assert.Equal(SendResult.MissingTarget, await server.SendAsync(new byte[1], null!, CancellationToken.None));
+
+        first.Close();
+        Loopback.WaitFor(() => published.Count == 3);
+        Assert.Equal(firstEndPoint, published.Last().RemoteEndPoint);
+        Assert.False(published.Last().IsConnected);
+        Assert.Equal(SendResult.InvalidTarget, server.Send(new byte[1], firstEndPoint));
+
+        cts.Cancel();
+        Loopback.WaitFor(() => !server.IsConnected);
+    }
+
+    [Fact]
+    public void SingleClientServerRelaysItsOneClient_AndSendsOnlyToItsEndPoint()
+    {
+        var server = new TcpServerSingleClientWrapper(Loopback.StartListener(), 1024);
+        var events = new ConcurrentQueue<NetEvent>();
+        server.Handle(CancellationToken.None).Subscribe(events.Enqueue);
+
+        var client = Loopback.Connect(server.LocalEndPoint);
+        client.Write("hello");
+        Loopback.WaitFor(() => !events.IsEmpty && !server.IsConnected);
+        Assert.Equal("hello", Encoding.UTF8.GetString(((DataClientNetEvent)events.Single()).Data));
+
+        Assert.Equal(SendResult.MissingTarget, server.Send(new byte[1], null!));
+        Assert.Equal(SendResult.InvalidTarget, server.Send(new byte[1], new IPEndPoint(IPAddress.Loopback, 1)));
+        Assert.Equal(SendResult.Ok, server.Send(Encoding.UTF8.GetBytes("back"), (IPEndPoint)client.Client.LocalEndPoint!));
+        Assert.Equal("back", client.Read());
+    }
+}
