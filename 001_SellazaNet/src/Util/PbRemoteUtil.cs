@@ -66,17 +66,25 @@ public class PbRemoteUtil
             return;
         }
 
-        var result = _server?.Send(Encoding.UTF8.GetBytes(message), null);
+        var result = _server?.Send(Encoding.UTF8.GetBytes(message), null!);
         Log.Debug($"Sent {message}: {result}");
     }
 
     /// <summary>
     /// Sends the magic packet, six 0xFF bytes and then the MAC address sixteen times, that wakes
-    /// the machine with that MAC address.
+    /// the machine with that MAC address. A text that is no MAC address, as a server that could not
+    /// read its own reports, sends nothing.
     /// </summary>
     public void SendWakeOnLan(string macAddress)
     {
-        var mac = PhysicalAddress.Parse(macAddress.Trim()).GetAddressBytes();
+        if (!PhysicalAddress.TryParse(macAddress?.Trim(), out var physicalAddress) ||
+            physicalAddress.GetAddressBytes().Length != 6)
+        {
+            Log.Warn($"Not a MAC address: {macAddress}");
+            return;
+        }
+
+        var mac = physicalAddress.GetAddressBytes();
         var packet = Enumerable.Repeat((byte)0xFF, 6).Concat(Enumerable.Repeat(mac, 16).SelectMany(b => b)).ToArray();
         using var udpClient = new UdpClient(WakeOnLanEndPoint.AddressFamily) { EnableBroadcast = true };
         udpClient.Send(packet, packet.Length, WakeOnLanEndPoint);

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace Sellaza.Core;
+
+public static class EnumerableExtensions
+{
+    public static IEnumerable<T> ToSingleItemEnumerable<T>(this T item)
+    {
+        yield return item;
+    }
+}

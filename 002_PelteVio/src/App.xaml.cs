@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace PelteVio
+{
+    public partial class App : Application
+    {
+    }
+}

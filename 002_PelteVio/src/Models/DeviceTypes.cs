@@ -1,0 +1,8 @@
+namespace PelteVio.Models
+{
+    public enum DeviceTypes
+    {
+        PandorasBoxServer4RU,
+        GenericTCP
+    }
+}
