@@ -79,12 +79,13 @@ public class PbRemoteUtilTests
     }
 
     [Fact]
-    public void WakeOnLanSendsTheMagicPacket()
+    public void WakeOnLanSendsTheMagicPacket_AndNothingForATextThatIsNoMacAddress()
     {
         using var receiver = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
         receiver.Client.ReceiveTimeout = 5000;
         _util.WakeOnLanEndPoint = (IPEndPoint)receiver.Client.LocalEndPoint!;
 
+        _util.SendWakeOnLan("---");
         _util.SendWakeOnLan("01-23-45-67-89-AB");
 
         IPEndPoint? from = null;
