@@ -40,7 +40,7 @@ public class PbRemoteUtil
     public IPEndPoint? LocalEndPoint => _server?.LocalEndPoint;
 
     /// <summary>
-    /// Where Wake on LAN packets go; the broadcast address of the local network unless set.
+    /// Where Wake on LAN packets go: the limited broadcast address, port 9, unless set.
     /// </summary>
     public IPEndPoint WakeOnLanEndPoint { get; set; } = new IPEndPoint(IPAddress.Broadcast, 9);
 
