@@ -62,16 +62,23 @@ public class TcpServerWrapperTests
     {
         var server = new TcpServerSingleClientWrapper(Loopback.StartListener(), 1024);
         var events = new ConcurrentQueue<NetEvent>();
-        server.Handle(CancellationToken.None).Subscribe(events.Enqueue);
+        var completed = false;
+        server.Handle(CancellationToken.None).Subscribe(events.Enqueue, () => completed = true);
 
         var client = Loopback.Connect(server.LocalEndPoint);
-        client.Write("hello");
-        Loopback.WaitFor(() => !events.IsEmpty && !server.IsConnected);
-        Assert.Equal("hello", Encoding.UTF8.GetString(((DataClientNetEvent)events.Single()).Data));
-
+        var clientEndPoint = (IPEndPoint)client.Client.LocalEndPoint!;
+        Loopback.WaitFor(() => server.Send(Encoding.UTF8.GetBytes("back"), clientEndPoint) == SendResult.Ok);
+        Assert.Equal("back", client.Read());
         Assert.Equal(SendResult.MissingTarget, server.Send(new byte[1], null!));
         Assert.Equal(SendResult.InvalidTarget, server.Send(new byte[1], new IPEndPoint(IPAddress.Loopback, 1)));
-        Assert.Equal(SendResult.Ok, server.Send(Encoding.UTF8.GetBytes("back"), (IPEndPoint)client.Client.LocalEndPoint!));
-        Assert.Equal("back", client.Read());
+
+        client.Write("hello");
+        Loopback.WaitFor(() => !events.IsEmpty);
+        Assert.Equal("hello", Encoding.UTF8.GetString(((DataClientNetEvent)events.Single()).Data));
+        Assert.True(server.IsConnected);
+
+        client.Close();
+        Loopback.WaitFor(() => completed);
+        Assert.False(server.IsConnected);
     }
 }

@@ -24,8 +24,8 @@ public class TcpServerSingleClientWrapper : IClientWrapper
 
     private static readonly ILog Log = LogManager.GetLog(typeof(TcpServerSingleClientWrapper));
     /// <summary>
-    /// Starts true before any client has connected and is set false once the accept attempt
-    /// finishes, whether it succeeded or failed.
+    /// Starts true before any client has connected and is set false once the accepted client is
+    /// gone or the accept attempt failed.
     /// </summary>
     private bool _connected = true;
 
@@ -51,11 +51,12 @@ public class TcpServerSingleClientWrapper : IClientWrapper
                 var endpoint = (IPEndPoint)tcpClient.Client.RemoteEndPoint;
 
                 Log.Trace("Connected. Starting to listen to messages");
+                var clientGone = new TaskCompletionSource();
                 client.Handle(ct).Subscribe(ne =>
                 {
                     ObserverExtensions.OnNextSafe(observer, ne).MatchSome(ex =>
                         Log.Warn("DataClientNetEvent handler threw an exception", ex));
-                });                   
+                }, () => clientGone.TrySetResult());
                 
 
                 // Retries until the endpoint is stored; TryUpdate fails if another thread replaced
@@ -81,14 +82,16 @@ public class TcpServerSingleClientWrapper : IClientWrapper
                     }
 
                 }
+
+                await clientGone.Task;
             }
             catch (Exception)
             {
                 // pass
             }
 
-            // Reached right after the client is registered, so IsConnected turns false while the
-            // accepted client may still be receiving data.
+            // Reached once the accepted client is gone or the accept failed; the sequence then
+            // completes.
             _connected = false;
         });
     }
