@@ -247,7 +247,7 @@ namespace PelteVio.ViewModels
             device.IconPath = iconPath;
             device.PageNames = pageNames;
             device.IsTcpDevice = isTcpDevice;
-            if (!pageNames.ContainsKey(_allDevicesPage.Id))
+            if (!pageNames.ContainsKey(_allDevicesPage.Id) || !_deviceCache.Lookup(id).HasValue)
             {
                 PlaceOnAllDevicesPage(device);
             }
