@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Linq;
 using System.Net;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -19,6 +20,8 @@ public class TcpServerWrapperTests
         var published = new ConcurrentQueue<TcpWrapper>();
         using var cts = new CancellationTokenSource();
         server.ClientObservable.Subscribe(published.Enqueue);
+        // A subscriber that throws must stop neither the accepting nor the polling for drops.
+        server.ClientObservable.Subscribe(_ => throw new InvalidOperationException("subscriber fault"));
         server.Handle(cts.Token).Subscribe(events.Enqueue);
 
         var first = Loopback.Connect(server.LocalEndPoint);
@@ -52,9 +55,34 @@ public class TcpServerWrapperTests
         Assert.Equal(firstEndPoint, published.Last().RemoteEndPoint);
         Assert.False(published.Last().IsConnected);
         Assert.Equal(SendResult.InvalidTarget, server.Send(new byte[1], firstEndPoint));
+        second.Close();
+        Loopback.WaitFor(() => published.Count == 4);
 
         cts.Cancel();
         Loopback.WaitFor(() => !server.IsConnected);
+    }
+
+    [Fact]
+    public void ACancelledServerStopsPollingItsClients_AndIsLetGo()
+    {
+        var server = StartAndCancel();
+        Loopback.WaitFor(() =>
+        {
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            return !server.IsAlive;
+        });
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private static WeakReference StartAndCancel()
+    {
+        var server = new TcpServerWrapper(Loopback.StartListener(), 1024);
+        using var cts = new CancellationTokenSource();
+        server.Handle(cts.Token).Subscribe();
+        cts.Cancel();
+        Loopback.WaitFor(() => !server.IsConnected);
+        return new WeakReference(server);
     }
 
     [Fact]

@@ -87,11 +87,12 @@ public class TcpServerSingleClientWrapper : IClientWrapper
             }
             catch (Exception)
             {
-                // pass
+                // A failed accept ends the sequence in its error, so the subscriber can tell.
+                _connected = false;
+                throw;
             }
 
-            // Reached once the accepted client is gone or the accept failed; the sequence then
-            // completes.
+            // Reached once the accepted client is gone; the sequence then completes.
             _connected = false;
         });
     }

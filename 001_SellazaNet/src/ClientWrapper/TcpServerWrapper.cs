@@ -35,14 +35,13 @@ public class TcpServerWrapper : IClientWrapper
         _listener = listener;
         _bufferSize = bufferSize;
         LocalEndPoint = (IPEndPoint)listener.LocalEndpoint;
-        // The polling loop never ends and is started unobserved, so it runs for the life of the
-        // process even after Terminate.
-        Task.Factory.StartNew(CheckClientConnection);
+        // The polling loop runs on a thread of its own until the server is disconnected.
+        Task.Factory.StartNew(CheckClientConnection, TaskCreationOptions.LongRunning);
     }
 
     private void CheckClientConnection()
     {
-        while (true)
+        while (_connected)
         {
             // Disconnected endpoints are collected first and removed afterwards so removal does
             // not happen while walking the dictionary.
@@ -70,7 +69,8 @@ public class TcpServerWrapper : IClientWrapper
                     {
                         // Dropped clients are published on the same subject as new ones;
                         // subscribers must check IsConnected to tell them apart.
-                        _clientObservable.OnNext(oldTcpWrapper);
+                        ObserverExtensions.OnNextSafe(_clientObservable, oldTcpWrapper).MatchSome(ex =>
+                            Log.Warn("Client handler threw an exception", ex));
                         break;
                     }
                 }
@@ -115,7 +115,8 @@ public class TcpServerWrapper : IClientWrapper
                 {
                     var tcpClient = await _listener.AcceptTcpClientAsync();
                     var client = new TcpWrapper(tcpClient, _bufferSize);
-                    _clientObservable.OnNext(client);
+                    ObserverExtensions.OnNextSafe(_clientObservable, client).MatchSome(ex =>
+                        Log.Warn("Client handler threw an exception", ex));
                     var endpoint = (IPEndPoint)tcpClient.Client.RemoteEndPoint;
 
                     Log.Trace("Connected. Starting to listen to messages");
@@ -149,11 +150,16 @@ public class TcpServerWrapper : IClientWrapper
 
                     }
                 }
-                catch (Exception)
+                catch (Exception) when (ct.IsCancellationRequested)
                 {
-                    // Any accept failure, including the one caused by Terminate, ends the loop and
-                    // marks the server disconnected.
+                    // The failure caused by Terminate ends the loop and marks the server
+                    // disconnected.
                     break;
+                }
+                catch (Exception e)
+                {
+                    // Any other failure loses only the client being accepted.
+                    Log.Warn("Accepting a client failed", e);
                 }
 
             }
@@ -182,11 +188,16 @@ public class TcpServerWrapper : IClientWrapper
         {
             // A null target broadcasts to every client; the first client that throws stops the
             // loop, so later clients are skipped.
+            var result = SendResult.Ok;
             try
             {
                 foreach (KeyValuePair<IPEndPoint, TcpWrapper> pair in _clients)
                 {
-                    pair.Value.Send(bytes, null);
+                    var clientResult = pair.Value.Send(bytes, null);
+                    if (clientResult != SendResult.Ok)
+                    {
+                        result = clientResult;
+                    }
                 }
             }
             catch (Exception)
@@ -194,9 +205,8 @@ public class TcpServerWrapper : IClientWrapper
                 return SendResult.SocketException;
             }
 
-            // Returns Ok with no clients, and TcpWrapper.Send reports errors through its result
-            // instead of throwing, so those failures are not reflected here.
-            return SendResult.Ok;
+            // Returns Ok with no clients; a client that could not be sent to gives its failure.
+            return result;
         }
     }
 
