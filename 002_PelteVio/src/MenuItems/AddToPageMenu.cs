@@ -18,7 +18,7 @@ namespace PelteVio.MenuItems
     /// Lists editable pages other than the current one, always headed by a "Create Page..." entry.
     /// Picking a page adds the devices without moving them.
     /// </summary>
-    public class AddToPageMenu : IParentMenuItem
+    public class AddToPageMenu : IParentMenuItem, IDisposable
     {
         private readonly CompositeDisposable _disposable = new();
         private readonly Action<Guid, bool> _addToPage;
@@ -84,7 +84,7 @@ namespace PelteVio.MenuItems
             }
         }
 
-        IEnumerable<IMainMenuItem> IParentMenuItem.SubItems { get; }
+        IEnumerable<IMainMenuItem> IParentMenuItem.SubItems => SubItems;
 
         public string Name
         {
@@ -114,6 +114,11 @@ namespace PelteVio.MenuItems
                 _isEnable = value;
                 OnPropertyChanged();
             }
+        }
+
+        public void Dispose()
+        {
+            _disposable.Dispose();
         }
 
         #region INotifyPropertyChanged impelementation

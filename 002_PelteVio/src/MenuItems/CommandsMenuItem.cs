@@ -29,8 +29,8 @@ namespace PelteVio.MenuItems
         private bool _isEnable = true;
 
         /// <summary>
-        /// Connected Device starts enabled only while VNC is connected. Current Page starts enabled
-        /// and changes only on the first IsVncConnected notification.
+        /// Connected Device starts enabled only while VNC is connected, Current Page only while it
+        /// is not.
         /// </summary>
         public CommandsMenuItem(string name, Func<IPageViewModel> getCurrentPage, Func<IPAddress> getConnectedDeviceIp,
             PbRemoteUtil pbRemoteUtil, PbRemoteMessageUtil messageUtil, VncUtil vncUtil, List<string> macListHistory, Func<Window> getOwnerWindow)
@@ -40,7 +40,10 @@ namespace PelteVio.MenuItems
             var subItems = new List<IMainMenuItem>
             {
                 new SystemWideCommandMenuItem(SystemWideMenuString, pbRemoteUtil, messageUtil, macListHistory, getOwnerWindow),
-                new CurrentPageCommandMenuItem(CurrentPageMenuString, getCurrentPage, pbRemoteUtil, messageUtil),
+                new CurrentPageCommandMenuItem(CurrentPageMenuString, getCurrentPage, pbRemoteUtil, messageUtil)
+                {
+                    IsEnable = !vncUtil.IsVncConnected
+                },
                 new ConnectedDeviceCommandMenuItem(ConnectedDeviceMenuString, getConnectedDeviceIp, pbRemoteUtil, messageUtil)
                 {
                     IsEnable = vncUtil.IsVncConnected

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Net;
+using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Runtime.CompilerServices;
 using Sellaza.Net.Util;
@@ -18,7 +19,7 @@ namespace PelteVio.MenuItems
     /// Context menu for one or more devices. The item set depends on the runtime type of the first
     /// device, and an unmatched type gets an empty submenu.
     /// </summary>
-    public class DeviceContextMenu : IParentMenuItem
+    public class DeviceContextMenu : IParentMenuItem, IDisposable
     {
         private readonly IEnumerable<IDeviceViewModel> _devices;
         private readonly Action<IDeviceViewModel, Guid, bool> _addOrMoveToPageCallback;
@@ -26,6 +27,7 @@ namespace PelteVio.MenuItems
         private readonly DeviceUtil _deviceUtil;
         private readonly VncUtil _vncUtil;
         private readonly PbRemoteMessageUtil _messageUtil;
+        private readonly CompositeDisposable _disposable = new();
 
         private string _name;
         private string _shortcut;
@@ -55,11 +57,12 @@ namespace PelteVio.MenuItems
             Name = _device.Address.ToString();
 
             // Holds only editable pages, observed on the dispatcher. The same cache feeds both the
-            // Add and Move submenus.
+            // Add and Move submenus, and is disposed with them when the menu is.
             var diposableCache = pageCache
                 .Connect(x => x.IsEditable)
                 .ObserveOnDispatcher()
-                .AsObservableCache();
+                .AsObservableCache()
+                .DisposeWith(_disposable);
 
             var subItems = new List<IMainMenuItem>();
 
@@ -95,11 +98,11 @@ namespace PelteVio.MenuItems
                         subItems.Add(new ToolsMenuItem("Tools", toolsUtil));
                         subItems.Add(null);
 
-                        subItems.Add(new AddToPageMenu("Add to page", diposableCache, pageUtil, AddOrMoveToPage, page));
+                        subItems.Add(new AddToPageMenu("Add to page", diposableCache, pageUtil, AddOrMoveToPage, page).DisposeWith(_disposable));
                         // Move and Delete are offered only from an editable page.
                         if (page.IsEditable)
                         {
-                            subItems.Add(new MoveToPageMenu("Move to page", diposableCache, AddOrMoveToPage, page));
+                            subItems.Add(new MoveToPageMenu("Move to page", diposableCache, AddOrMoveToPage, page).DisposeWith(_disposable));
                         }
                         subItems.Add(null);
                         if (page.IsEditable)
@@ -117,7 +120,7 @@ namespace PelteVio.MenuItems
                         break;
                     }
                 case GenericTcpDeviceViewModel _:
-                    subItems.Add(new AddToPageMenu("Add to page", diposableCache, pageUtil, AddOrMoveToPage, page));
+                    subItems.Add(new AddToPageMenu("Add to page", diposableCache, pageUtil, AddOrMoveToPage, page).DisposeWith(_disposable));
                     if (page.IsEditable)
                     {
                         subItems.Add(new ActionMenuItem("Delete System", DeleteSystem));
@@ -209,6 +212,11 @@ namespace PelteVio.MenuItems
         {
             _deviceUtil.AddNewDevice(_device.Id, _device.MachineName, _device.Alias, _device.Address, _device.MacAddress, _device.DeviceType,
                 _device.IconPath, _device.PageNames, _device.IsTcpDevice);
+        }
+
+        public void Dispose()
+        {
+            _disposable.Dispose();
         }
 
         #region INotifyPropertyChanged impelementation

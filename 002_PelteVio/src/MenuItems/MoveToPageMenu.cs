@@ -15,7 +15,7 @@ namespace PelteVio.MenuItems
     /// <summary>
     /// Lists editable pages other than the current one. Picking a page moves the devices there.
     /// </summary>
-    public class MoveToPageMenu : IParentMenuItem
+    public class MoveToPageMenu : IParentMenuItem, IDisposable
     {
         private readonly CompositeDisposable _disposable = new();
         private readonly Action<Guid, bool> _addToPage;
@@ -57,7 +57,7 @@ namespace PelteVio.MenuItems
             }
         }
 
-        IEnumerable<IMainMenuItem> IParentMenuItem.SubItems { get; }
+        IEnumerable<IMainMenuItem> IParentMenuItem.SubItems => SubItems;
 
         public string Name
         {
@@ -87,6 +87,11 @@ namespace PelteVio.MenuItems
                 _isEnable = value;
                 OnPropertyChanged();
             }
+        }
+
+        public void Dispose()
+        {
+            _disposable.Dispose();
         }
 
         #region INotifyPropertyChanged impelementation

@@ -34,14 +34,13 @@ namespace PelteVio.ViewModels
             // Both start at the current zone, so the picker opens on the active setting.
             CurrentTimeZone = SelectedTimeZone = TimeConfigService.CurrentTimeZone;
 
-            // February always offers 28 days, leap years included; the selected day itself is not
-            // clamped here.
-            _days = this.WhenAnyValue(p => p.SelectedMonth).Select(v =>
+            // February offers 29 days in leap years; the selected day itself is not clamped here.
+            _days = this.WhenAnyValue(p => p.SelectedYear, p => p.SelectedMonth).Select(v =>
             {
-                switch (v)
+                switch (v.Item2)
                 {
                     case 2:
-                        return Enumerable.Range(1, 28);
+                        return Enumerable.Range(1, DateTime.IsLeapYear(v.Item1) ? 29 : 28);
                     case 4:
                     case 6:
                     case 9:

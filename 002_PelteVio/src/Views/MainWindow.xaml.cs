@@ -89,7 +89,10 @@ namespace PelteVio.Views
                 Select(device);
             }
 
-            var contextMenu = new ContextMenu { ItemsSource = ViewModel.CreateContextMenu(device).SubItems };
+            var menu = ViewModel.CreateContextMenu(device);
+            var contextMenu = new ContextMenu { ItemsSource = menu.SubItems };
+            // The menu's commands hold no subscription, so they still run after this.
+            contextMenu.Closed += (s, a) => menu.Dispose();
             contextMenu.IsOpen = true;
             e.Handled = true;
         }

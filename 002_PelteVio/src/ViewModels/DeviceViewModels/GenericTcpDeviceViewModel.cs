@@ -296,8 +296,10 @@ namespace PelteVio.ViewModels.DeviceViewModels
 
         public void Dispose()
         {
-            // This disposes the reactive subscriptions created in the constructor.
+            // This disposes the reactive subscriptions created in the constructor and stops the
+            // status check timer.
             _disposable.Dispose();
+            _tcpStatusCheckTimer.Dispose();
         }
     }
 }
