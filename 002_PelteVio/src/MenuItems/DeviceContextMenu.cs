@@ -58,7 +58,7 @@ namespace PelteVio.MenuItems
 
             // Holds only editable pages, observed on the dispatcher. The same cache feeds both the
             // Add and Move submenus, and is disposed with them when the menu is.
-            var diposableCache = pageCache
+            var editablePageCache = pageCache
                 .Connect(x => x.IsEditable)
                 .ObserveOnDispatcher()
                 .AsObservableCache()
@@ -98,11 +98,11 @@ namespace PelteVio.MenuItems
                         subItems.Add(new ToolsMenuItem("Tools", toolsUtil));
                         subItems.Add(null);
 
-                        subItems.Add(new AddToPageMenu("Add to page", diposableCache, pageUtil, AddOrMoveToPage, page).DisposeWith(_disposable));
+                        subItems.Add(new AddToPageMenu("Add to page", editablePageCache, pageUtil, AddOrMoveToPage, page).DisposeWith(_disposable));
                         // Move and Delete are offered only from an editable page.
                         if (page.IsEditable)
                         {
-                            subItems.Add(new MoveToPageMenu("Move to page", diposableCache, AddOrMoveToPage, page).DisposeWith(_disposable));
+                            subItems.Add(new MoveToPageMenu("Move to page", editablePageCache, AddOrMoveToPage, page).DisposeWith(_disposable));
                         }
                         subItems.Add(null);
                         if (page.IsEditable)
@@ -120,7 +120,7 @@ namespace PelteVio.MenuItems
                         break;
                     }
                 case GenericTcpDeviceViewModel _:
-                    subItems.Add(new AddToPageMenu("Add to page", diposableCache, pageUtil, AddOrMoveToPage, page).DisposeWith(_disposable));
+                    subItems.Add(new AddToPageMenu("Add to page", editablePageCache, pageUtil, AddOrMoveToPage, page).DisposeWith(_disposable));
                     if (page.IsEditable)
                     {
                         subItems.Add(new ActionMenuItem("Delete System", DeleteSystem));

@@ -17,7 +17,7 @@ namespace PelteVio.Utils
         private readonly IEnumerable<string> _deviceTypes;
         private readonly Action<Guid, string, IPAddress, string, DeviceTypes, string, Dictionary<Guid, Point>, bool> _addNewDevice;
         private readonly Func<Guid, string> _getPageName;
-        private DevicePropertiesWindow _createPageWindow;
+        private DevicePropertiesWindow _devicePropertiesWindow;
 
         public DeviceUtil(IEnumerable<string> deviceTypes, Action<Guid, string, IPAddress, string, DeviceTypes, string, Dictionary<Guid, Point>, bool> addNewDevice, Func<Guid, string> getPageName)
         {
@@ -32,23 +32,23 @@ namespace PelteVio.Utils
         {
             // ShowDialog blocks until the window closes, so this method returns only after the
             // user has finished with the properties window.
-            if (_createPageWindow == null)
+            if (_devicePropertiesWindow == null)
             {
                 var vm = new DevicePropertiesViewModel(id, deviceName, alias, deviceIpAddress, macAddress, deviceType,
                     deviceIconPath, devicePageNames,
                     _deviceTypes, _addNewDevice, _getPageName, isTcpDevice);
-                _createPageWindow = new DevicePropertiesWindow()
+                _devicePropertiesWindow = new DevicePropertiesWindow()
                 {
                     ViewModel = vm,
                     WindowStartupLocation = WindowStartupLocation.CenterScreen
                 };
-                _createPageWindow.ShowDialog();
+                _devicePropertiesWindow.ShowDialog();
             }
             else
             {
-                if (_createPageWindow.IsVisible)
+                if (_devicePropertiesWindow.IsVisible)
                 {
-                    _createPageWindow.Activate();
+                    _devicePropertiesWindow.Activate();
                 }
                 else
                 {
@@ -56,12 +56,12 @@ namespace PelteVio.Utils
                     // model are created from the current arguments. A hidden window that still
                     // exists keeps the view model it was built with, and the arguments passed to
                     // this call are ignored.
-                    if (PresentationSource.FromVisual(_createPageWindow) == null)
+                    if (PresentationSource.FromVisual(_devicePropertiesWindow) == null)
                     {
                         var vm = new DevicePropertiesViewModel(id, deviceName, alias, deviceIpAddress, macAddress,
                             deviceType, deviceIconPath, devicePageNames,
                             _deviceTypes, _addNewDevice, _getPageName, isTcpDevice);
-                        _createPageWindow = new DevicePropertiesWindow()
+                        _devicePropertiesWindow = new DevicePropertiesWindow()
                         {
                             ViewModel = vm,
                             WindowStartupLocation = WindowStartupLocation.CenterScreen
@@ -69,10 +69,10 @@ namespace PelteVio.Utils
                     }
                     else
                     {
-                        _createPageWindow.WindowStartupLocation = WindowStartupLocation.CenterScreen;
+                        _devicePropertiesWindow.WindowStartupLocation = WindowStartupLocation.CenterScreen;
                     }
 
-                    _createPageWindow.ShowDialog();
+                    _devicePropertiesWindow.ShowDialog();
                 }
             }
         }

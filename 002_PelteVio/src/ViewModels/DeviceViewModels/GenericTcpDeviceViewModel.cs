@@ -29,8 +29,8 @@ namespace PelteVio.ViewModels.DeviceViewModels
         private readonly CompositeDisposable _disposable = new CompositeDisposable();
 
         public ReactiveCommand<Unit, Unit> VncConnectCommand { get; }
-        private string _name, _machineName;
-        private Dictionary<Guid, Point> _pageName;
+        private string _alias, _machineName;
+        private Dictionary<Guid, Point> _pageNames;
         private string _status;
         private IPAddress _address;
         private bool _isOnline;
@@ -209,8 +209,8 @@ namespace PelteVio.ViewModels.DeviceViewModels
 
         public string Alias
         {
-            get => _name;
-            set => this.RaiseAndSetIfChanged(ref _name, value);
+            get => _alias;
+            set => this.RaiseAndSetIfChanged(ref _alias, value);
         }
 
         public string MachineName
@@ -252,8 +252,8 @@ namespace PelteVio.ViewModels.DeviceViewModels
 
         public Dictionary<Guid, Point> PageNames
         {
-            get => _pageName;
-            set => this.RaiseAndSetIfChanged(ref _pageName, value);
+            get => _pageNames;
+            set => this.RaiseAndSetIfChanged(ref _pageNames, value);
         }
 
         public string Status

@@ -26,13 +26,13 @@ namespace PelteVio.ViewModels.DeviceViewModels
         private readonly IPageViewModel _page;
         public Guid Id { get; }
         
-        private string _name;
+        private string _alias;
         private string _machineName;
         /// <summary>
         /// Maps a layout page id to this device's position on that page, so one device can sit at
         /// different spots on different pages.
         /// </summary>
-        private Dictionary<Guid, Point> _pageName;
+        private Dictionary<Guid, Point> _pageNames;
         private IPAddress _address;
         private string _addressText;
         private bool _isOnline;
@@ -75,8 +75,8 @@ namespace PelteVio.ViewModels.DeviceViewModels
 
         public string Alias
         {
-            get => _name;
-            set => this.RaiseAndSetIfChanged(ref _name, value);
+            get => _alias;
+            set => this.RaiseAndSetIfChanged(ref _alias, value);
         }
 
         public string MachineName
@@ -99,8 +99,8 @@ namespace PelteVio.ViewModels.DeviceViewModels
 
         public Dictionary<Guid, Point> PageNames
         {
-            get => _pageName;
-            set => this.RaiseAndSetIfChanged(ref _pageName, value);
+            get => _pageNames;
+            set => this.RaiseAndSetIfChanged(ref _pageNames, value);
         }
 
         public IPAddress Address
