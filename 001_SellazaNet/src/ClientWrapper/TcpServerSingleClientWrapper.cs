@@ -132,7 +132,6 @@ public class TcpServerSingleClientWrapper : IClientWrapper
             return SendResult.InvalidTarget;
         }
 
-        var result = await client.SendAsync(bytes, null, ct);
-        return result;
+        return await client.SendAsync(bytes, null, ct);
     }
 }

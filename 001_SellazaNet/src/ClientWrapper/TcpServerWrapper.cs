@@ -225,7 +225,6 @@ public class TcpServerWrapper : IClientWrapper
             return SendResult.InvalidTarget;
         }
 
-        var result = await client.SendAsync(bytes, null, ct);
-        return result;
+        return await client.SendAsync(bytes, null, ct);
     }
 }

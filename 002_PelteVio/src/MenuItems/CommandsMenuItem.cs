@@ -37,7 +37,7 @@ namespace PelteVio.MenuItems
         {
             Name = name;
 
-            var subItems = new List<IMainMenuItem>
+            SubItems = new List<IMainMenuItem>
             {
                 new SystemWideCommandMenuItem(SystemWideMenuString, pbRemoteUtil, messageUtil, macListHistory, getOwnerWindow),
                 new CurrentPageCommandMenuItem(CurrentPageMenuString, getCurrentPage, pbRemoteUtil, messageUtil)
@@ -49,8 +49,6 @@ namespace PelteVio.MenuItems
                     IsEnable = vncUtil.IsVncConnected
                 }
             };
-
-            SubItems = subItems;
 
             // Keeps the two scoped items opposite: Current Page when VNC is disconnected,
             // Connected Device when it is connected.

@@ -42,8 +42,7 @@ namespace PelteVio.MenuItems
         {
             // The input is materialized once, so the repeated Count() and foreach calls below do
             // not re-run a deferred source.
-            var enumerable = devices.ToList();
-            _devices = enumerable.ToList();
+            _devices = devices.ToList();
             _addOrMoveToPageCallback = addOrMoveToPageCallback;
             _deleteDeviceCallback = deleteDeviceCallback;
             _deviceUtil = deviceUtil;

@@ -33,7 +33,7 @@ namespace PelteVio.MenuItems
             _toolsUtil = toolsUtil;
             Name = name;
 
-            var subItems = new List<IMainMenuItem>
+            SubItems = new List<IMainMenuItem>
             {
                 new ActionMenuItem("Start PB", StartPb),
                 new ActionMenuItem("Close PB", ClosePb),
@@ -41,8 +41,6 @@ namespace PelteVio.MenuItems
                 new ActionMenuItem("Enter Fullscreen", EnterFullscreen),
                 new ActionMenuItem("Leave Fullscreen", LeaveFullscreen)
             };
-
-            SubItems = subItems;
         }
 
         public IEnumerable<IMainMenuItem> SubItems { get; }

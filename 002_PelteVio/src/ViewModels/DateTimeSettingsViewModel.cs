@@ -81,8 +81,7 @@ namespace PelteVio.ViewModels
             }
             catch (Exception e)
             {
-                var messageBody = "Setting the timezone failed. Error: " + e.Message;
-                _log.Error(messageBody);
+                _log.Error("Setting the timezone failed. Error: " + e.Message);
                 Debugger.Break();
             }
         }
@@ -97,8 +96,7 @@ namespace PelteVio.ViewModels
             }
             catch (Exception e)
             {
-                var messageBody = "Setting the time failed. Error: " + e.Message;
-                _log.Error(messageBody);
+                _log.Error("Setting the time failed. Error: " + e.Message);
                 Debugger.Break();
             }
         }

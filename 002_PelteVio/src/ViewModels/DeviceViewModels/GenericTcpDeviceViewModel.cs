@@ -98,7 +98,6 @@ namespace PelteVio.ViewModels.DeviceViewModels
                             }
                             else
                             {
-                                BitmapFrame bf = null;
                                 // The ratio is height over width, so a larger value means a taller
                                 // image. A 100x54 tile gives maxRatio 0.54.
                                 var ratio = bi.Height / bi.Width;
@@ -120,9 +119,7 @@ namespace PelteVio.ViewModels.DeviceViewModels
                                     double newRatio = bi.Width / bi.Height;
                                     width = (int)(height * newRatio);
                                 }
-                                 bf = bi.ResizedImage(width, height);
-                              
-                                Icon = bf;
+                                Icon = bi.ResizedImage(width, height);
                             }
                            
                         }

@@ -379,17 +379,16 @@ namespace PelteVio.ViewModels.DeviceViewModels
                         var desiredImgHtByWdtRatio = (double) desiredHt / desiredWdt;
                         if (imgHtByWdtRatio < desiredImgHtByWdtRatio)
                         {
-                            desiredHt = (int) (100 * imgHtByWdtRatio);
+                            desiredHt = (int) (desiredWdt * imgHtByWdtRatio);
                         }
 
                         if (imgHtByWdtRatio > desiredImgHtByWdtRatio)
                         {
                             var imgWdtByHtRatio = src.Width / src.Height;
-                            desiredWdt = (int)(54 * imgWdtByHtRatio);
+                            desiredWdt = (int)(desiredHt * imgWdtByHtRatio);
                         }
 
-                        var resizedImage = src.ResizedImage(desiredWdt, desiredHt, 0);
-                        Icon = resizedImage;
+                        Icon = src.ResizedImage(desiredWdt, desiredHt, 0);
                     }
                     catch (Exception ex)
                     {
