@@ -1,5 +1,6 @@
 using System.Net;
 using System.Collections.Generic;
+using Sellaza.Core.Models;
 
 namespace Sellaza.Net.Util;
 
@@ -149,7 +150,7 @@ public class PbRemoteMessageUtil
     /// PbApplications member changes the wire text.
     /// </summary>
     public string GetPbAppInstallRequestMessage(IPAddress remoteAddress, IPAddress localAddress, string fileName,
-        long fileSize, int remotePort = 51000, bool isDelete = false, bool isSelect = false, Sellaza.Core.Models.PbApplications app = Sellaza.Core.Models.PbApplications.None,
+        long fileSize, int remotePort = 51000, bool isDelete = false, bool isSelect = false, PbApplications app = PbApplications.None,
         int repeatCount = 1, int domain = 0, bool isFullscreen = false)
     {
         if (localAddress != null)

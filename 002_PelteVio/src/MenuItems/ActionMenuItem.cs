@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Reactive;
 using System.Runtime.CompilerServices;
 using ReactiveUI;
 
@@ -14,7 +15,7 @@ namespace PelteVio.MenuItems
         private string _shortcut;
         private bool _isEnable = true;
 
-        public ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> OnClickAction { get; }
+        public ReactiveCommand<Unit, Unit> OnClickAction { get; }
 
         public ActionMenuItem(string name, Action onClickAction)
         {
@@ -72,7 +73,7 @@ namespace PelteVio.MenuItems
             }
         }
 
-        #region INotifyPropertyChanged impelementation
+        #region INotifyPropertyChanged implementation
 
         public event PropertyChangedEventHandler PropertyChanged;
 

@@ -107,7 +107,7 @@ namespace PelteVio.MenuItems
             }
         }
 
-        #region INotifyPropertyChanged impelementation
+        #region INotifyPropertyChanged implementation
 
         public event PropertyChangedEventHandler PropertyChanged;
 

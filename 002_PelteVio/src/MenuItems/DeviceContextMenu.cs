@@ -218,7 +218,7 @@ namespace PelteVio.MenuItems
             _disposable.Dispose();
         }
 
-        #region INotifyPropertyChanged impelementation
+        #region INotifyPropertyChanged implementation
 
         public event PropertyChangedEventHandler PropertyChanged;
 

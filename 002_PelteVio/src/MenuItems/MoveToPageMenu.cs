@@ -94,7 +94,7 @@ namespace PelteVio.MenuItems
             _disposable.Dispose();
         }
 
-        #region INotifyPropertyChanged impelementation
+        #region INotifyPropertyChanged implementation
 
         public event PropertyChangedEventHandler PropertyChanged;
 

@@ -115,7 +115,7 @@ namespace PelteVio.MenuItems
             }
         }
 
-        #region INotifyPropertyChanged impelementation
+        #region INotifyPropertyChanged implementation
 
         public event PropertyChangedEventHandler PropertyChanged;
 

@@ -2,8 +2,10 @@ using Sellaza.Core.Models;
 using DynamicData;
 using ReactiveUI;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 
@@ -20,7 +22,7 @@ namespace PelteVio.ViewModels
 
         #region Properties
 
-        public System.Collections.Generic.IEnumerable<NetworkInfo> Adapters { get; }
+        public IEnumerable<NetworkInfo> Adapters { get; }
         string _selectedIpAddress;
         public string SelectedIpAddress
         {
@@ -60,7 +62,7 @@ namespace PelteVio.ViewModels
                 {
                     foreach (var i in Dns.GetHostAddresses(Environment.MachineName))
                     {
-                        if (i.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6)
+                        if (i.AddressFamily == AddressFamily.InterNetworkV6)
                             continue;
                         SelectedIpAddress = i.ToString();
                         break;

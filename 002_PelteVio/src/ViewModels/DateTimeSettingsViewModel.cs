@@ -2,6 +2,7 @@ using Sellaza.Core;
 using Sellaza.Log;
 using ReactiveUI;
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Reactive;
@@ -22,7 +23,7 @@ namespace PelteVio.ViewModels
         private TimeZoneInfo _currentTimeZone;
         private TimeZoneInfo _selectedTimeZone;
 
-        private readonly ObservableAsPropertyHelper<System.Collections.Generic.IEnumerable<int>> _days;
+        private readonly ObservableAsPropertyHelper<IEnumerable<int>> _days;
         private readonly ObservableAsPropertyHelper<DateTime> _selectedTime;
         private readonly CompositeDisposable _disposable = new CompositeDisposable();
 
@@ -105,12 +106,12 @@ namespace PelteVio.ViewModels
         /// <summary>
         /// The second argument is a count, so the years run from 1900 to 3899.
         /// </summary>
-        public System.Collections.Generic.IEnumerable<int> Years => Enumerable.Range(1900, 2000);
-        public System.Collections.Generic.IEnumerable<int> Months => Enumerable.Range(1, 12);
-        public System.Collections.Generic.IEnumerable<int> Days => _days.Value;
-        public System.Collections.Generic.IEnumerable<int> Hours => Enumerable.Range(0, 24);
-        public System.Collections.Generic.IEnumerable<int> Minutes => Enumerable.Range(0, 60);
-        public System.Collections.Generic.IEnumerable<int> Seconds => Enumerable.Range(0, 60);
+        public IEnumerable<int> Years => Enumerable.Range(1900, 2000);
+        public IEnumerable<int> Months => Enumerable.Range(1, 12);
+        public IEnumerable<int> Days => _days.Value;
+        public IEnumerable<int> Hours => Enumerable.Range(0, 24);
+        public IEnumerable<int> Minutes => Enumerable.Range(0, 60);
+        public IEnumerable<int> Seconds => Enumerable.Range(0, 60);
 
         #endregion
         public TimeZoneInfo[] TimeZones { get; }

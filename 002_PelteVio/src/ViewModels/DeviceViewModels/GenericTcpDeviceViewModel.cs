@@ -19,7 +19,7 @@ using Observable = System.Reactive.Linq.Observable;
 
 namespace PelteVio.ViewModels.DeviceViewModels
 {
-    public class GenericTcpDeviceViewModel : ReactiveUI.ReactiveObject, IDeviceViewModel, IDisposable
+    public class GenericTcpDeviceViewModel : ReactiveObject, IDeviceViewModel, IDisposable
     {
         private static readonly ILog Log = LogManager.GetLog(typeof(GenericTcpDeviceViewModel));
         private readonly IPageViewModel _page;
